@@ -6,6 +6,7 @@ namespace QuanoDor.SoltaDor
 
     using Sony.Vegas;
     using QuanoDor.Controls.Diags;
+    using QuanoDor.Controls.IO;
 
     /// <summary>
     /// Class to attemp to resolve offline media in a Vegas Pro project
