@@ -44,9 +44,9 @@ namespace QuanoDor.Controls
 
             button.Dock = DockStyle.Right;
             button.Width = 18;
-            button.Text = "\u25BC";
             button.TabStop = false;
             button.Click += new EventHandler(button_Click);
+            button.Paint += new PaintEventHandler(button_Paint);
 
             listBox.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
             listBox.Dock = DockStyle.Fill;
@@ -266,6 +266,11 @@ namespace QuanoDor.Controls
         private void button_Click(object sender, EventArgs e)
         {
             OpenDropDown();
+        }
+
+        private void button_Paint(object sender, PaintEventArgs e)
+        {
+            ControlPaint.DrawComboButton(e.Graphics, button.ClientRectangle, ButtonState.Normal);
         }
 
         private void listBox_Click(object sender, EventArgs e)
