@@ -215,6 +215,7 @@ namespace QuanoDor.SoltaDor
       detectPopupWindow.WindowChange += new WindowChangeEventHandler(detectPopupWindow_WindowChange);
      }
      // The watcher lives only around the open call, so popups shown outside it are left alone.
+     dismissed = false;
      detectPopupWindow.StartWatching();
     }
     // With suppression on, an exception here would skip StopWatching and leave the watcher
@@ -260,8 +261,7 @@ namespace QuanoDor.SoltaDor
     Win32Api.SendKey(Keys.A);
     Win32Api.SendKey(Keys.Enter);
     Tracer.WriteLine("Sent keys to dismiss popup");
-    // Set here and never cleared in the shown code, so after one dismissal later suppressed opens
-    // raise DialogSuppressed too.
+    // Cleared when the next suppressed open starts watching.
     dismissed = true;
     if(this.detectPopupWindow!=null)
     {
@@ -295,6 +295,7 @@ namespace QuanoDor.SoltaDor
    Tracer.WriteLine("Framerate: " + framerate);
    // Frame-rate bands: 23.976 and 24 get the 24p template, 29.97 and 30 get NTSC, and only an
    // exact 25 gets PAL. Other rates fall back to the renderer's first template.
+   defaultTemplate = null;
    if(framerate > 23 && framerate <= 24)
    {
     defaultTemplate = this.FindTemplate(defaultRenderer, TEMPLATE_NTSC_24p);
@@ -307,8 +308,6 @@ namespace QuanoDor.SoltaDor
    {
     defaultTemplate = this.FindTemplate(defaultRenderer, TEMPLATE_PAL);
    }
-   // defaultTemplate is not reset first, so a rate outside the bands keeps the template from the
-   // previous call.
    if(defaultTemplate == null)
    {
     defaultTemplate = (VegasTemplate) GetTemplates(defaultRenderer)[0];

@@ -169,6 +169,11 @@ public class ProjectTests
         Assert.Same(audio, Info.FirstTrackWithEvents);
         Assert.Equal(Script.Wav, Info.DefaultRenderer.ToString());
         Assert.Equal("48,000 Hz, 16 Bit, Stereo, PCM", Info.DefaultTemplate.ToString());
+
+        video.Mute = false;
+        Project.Video.FrameRate = 15;
+        Info.RefreshDefaults();
+        Assert.Equal("NTSC DV", Info.DefaultTemplate.ToString());
     }
 
     [Fact]
@@ -290,6 +295,9 @@ public class ProjectTests
             popup.Show();
             Assert.True(Info.OpenProject(veg, false, true));
         }
+        Assert.Equal(1, suppressed);
+        Info.NewProject();
+        Assert.True(Info.OpenProject(veg, false, true));
         Assert.Equal(1, suppressed);
     }
 
