@@ -90,6 +90,7 @@ public class ProjectTests
         Assert.True(new OfflineRelink().ResolveAllOfflineMedia(new string[] { Path.Combine(Script.Folder, "library") }, true));
 
         Assert.False(OfflineRelink.HasOfflineMedia);
+        Assert.Same(Assert.Single(tev.Takes), tev.ActiveTake);
         Assert.Equal(found, tev.ActiveTake.MediaPath);
         Assert.Null(Project.MediaPool.Find("/gone/media/clip.avi"));
         Assert.Null(Project.MediaPool.Find("/gone/unused.avi"));
