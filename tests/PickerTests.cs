@@ -153,6 +153,9 @@ public class PickerTests
             Assert.Equal(RulerFormat.AbsoluteFrames, picker.SelectedRulerFormat);
             Assert.Equal("45", picker.Text);
             Assert.Equal(2, changes);
+            Script.Raise(box.Controls[0], "OnKeyDown", new KeyEventArgs(Keys.Down | Keys.Alt));
+            Script.Raise(formats, "OnClick", EventArgs.Empty);
+            Assert.Equal("45", picker.Text);
         }
     }
 

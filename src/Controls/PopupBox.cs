@@ -14,7 +14,7 @@ namespace QuanoDor.Controls
 
     /// <summary>
     /// A text box with a drop-down button. Opening it (the button, or Alt+Down) raises DropDown and
-    /// then shows Items, if there are any, in a borderless list under the box; picking one sets
+    /// then shows Items, if there are any, in a borderless list under the box; picking another sets
     /// Text and SelectedIndex. With no items a DropDown handler can show its own pop-up.
     /// </summary>
     public class PopupBox : UserControl
@@ -255,7 +255,7 @@ namespace QuanoDor.Controls
         private void CloseDropDown(bool pick)
         {
             dropDownForm.Hide();
-            if (pick && listBox.SelectedIndex >= 0)
+            if (pick && listBox.SelectedIndex >= 0 && listBox.SelectedIndex != selectedIndex)
             {
                 // Text first, so a SelectedIndexChanged handler can still rewrite it
                 Text = listBox.SelectedItem.ToString();
