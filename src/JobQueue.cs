@@ -756,8 +756,8 @@ namespace QuanoDor.SoltaDor
         /// </remarks>
         internal void RestoreJob()
         {
-            // The restored row is the object held in lastJobRemoved. The shadow copy removed when
-            // the job was taken is not recreated.
+            // The restored row is the object held in lastJobRemoved, so it is cleared once restored.
+            // The shadow copy removed when the job was taken is not recreated.
             if ( lastJobRemoved != null )
             {
                 lock ( SyncRoot )
@@ -773,6 +773,7 @@ namespace QuanoDor.SoltaDor
                         lastJobRemoved.JobGuid = Guid.NewGuid().ToString();
                         jobsDataSet.Jobs.Rows.InsertAt( lastJobRemoved, 0 );
                     }
+                    lastJobRemoved = null;
                 }
                 SaveQueue();
             }

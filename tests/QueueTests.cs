@@ -184,6 +184,7 @@ public class QueueTests
         Assert.Equal("a2.veg", next.Source);
         Assert.Equal(new string[] { "b.veg", "c.veg" }, Sources(queue));
         queue.RestoreJob();
+        queue.RestoreJob();
         Assert.Equal(new string[] { "a2.veg", "b.veg", "c.veg" }, Sources(new JobQueue(JobsFile)));
 
         queue.MoveJob(queue.GetJob(0), 2);
