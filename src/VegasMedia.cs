@@ -21,11 +21,6 @@ namespace QuanoDor.SoltaDor
             get { return media; }
         }
 
-        public override string ToString()
-        {
-            return media.FilePath;
-        }
-
         /// <summary>
         /// Gets the pool's valid media
         /// </summary>

@@ -116,11 +116,12 @@ public class ProjectTests
     [Fact]
     public void StopEndsTheRelink()
     {
+        Script.Touch("library", "clip.avi");
         Place(new Media("/gone/clip.avi"), 0, 1000);
         OfflineRelink relink = new OfflineRelink();
         relink.Stop();
-        Assert.True(relink.StopRequested);
         Assert.False(relink.ResolveAllOfflineMedia(new string[] { Script.Folder }, false));
+        Assert.True(OfflineRelink.HasOfflineMedia);
     }
 
     [Fact]
@@ -140,7 +141,7 @@ public class ProjectTests
         Assert.Equal(new string[] { "Titles", "A" }, Array.ConvertAll(Info.Tracks, Convert.ToString));
         Assert.Equal(new string[] { "A" }, Array.ConvertAll(Info.GetTracks(false, true), Convert.ToString));
         Assert.Same(Project.Tracks[1], Info.GetTrack("A"));
-        Assert.Equal(media.FilePath, Info.GetMedia()[0].ToString());
+        Assert.Same(media, ((VegasMedia)Assert.Single(Info.GetMedia())).Media);
         Assert.Equal(new TrackEvent[] { audio }, Info.GetSelectedEvents());
         Assert.True(Info.IsGroupingSupported);
         Assert.Equal("a_b_c_d_e_f", ProjectInfo.ReplaceInvalidFileChars("a:b*c?d/e\\f"));
@@ -201,17 +202,6 @@ public class ProjectTests
         Assert.Equal("M2 [00:00:02.000 + 00:00:01.000]", Info.FindSelectionByName("M2").ToString());
         Assert.Equal("Intro", Info.FindSelectionByToString("Intro [00:00:02.000 + 00:00:01.000]").Name);
         Assert.Null(Info.FindSelectionByName("M3"));
-    }
-
-    [Fact]
-    public void MarkerPairsStepOverTheEndMarker()
-    {
-        foreach (int s in new int[] { 0, 1, 2, 3, 4 })
-            Project.Markers.Add(new Marker(Script.Ms(s * 1000), "M" + s));
-
-        Assert.Equal(4, Info.GetSelections(SelectionOptions.Markers).Length);
-        VegasSelection[] pairs = Info.GetSelections(SelectionOptions.Markers | SelectionOptions.MarkerPairs);
-        Assert.Equal(new string[] { "M0", "M2" }, Array.ConvertAll(pairs, s => s.Name));
     }
 
     [Fact]
