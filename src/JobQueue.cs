@@ -300,7 +300,10 @@ namespace QuanoDor.SoltaDor
         {
             // The shadow copy is removed here rather than in RowDeleted, because a deleted row's
             // Source and JobGuid can no longer be read.
-            DeleteShadowCopy( (JobsDataSet.JobsRow)e.Row );
+            if ( !moving )
+            {
+                DeleteShadowCopy( (JobsDataSet.JobsRow)e.Row );
+            }
         }
 
         private void Jobs_RowDeleted( object sender, DataRowChangeEventArgs e )
@@ -821,6 +824,11 @@ namespace QuanoDor.SoltaDor
         #region MOVE JOB
 
         /// <summary>
+        /// While true, deleting a row keeps its shadow copy, which the moved job goes on using.
+        /// </summary>
+        bool moving;
+
+        /// <summary>
         /// Moves job to new position
         /// </summary>
         /// <param name="job">Job to be moved</param>
@@ -847,9 +855,11 @@ namespace QuanoDor.SoltaDor
                     // Copied so a row error set on the job survives the move.
                     newJob.RowError = job.RowError;
                     // Deleting first frees the GUID for the copy under the unique constraint. The
-                    // delete also raises both row handlers, so the shadow copy named after this
-                    // GUID is removed and, outside a batch, the queue is saved before the insert.
+                    // delete also raises both row handlers: the shadow copy named after this GUID
+                    // is kept for the copy and, outside a batch, the queue is saved before the insert.
+                    moving = true;
                     job.Delete();
+                    moving = false;
                     jobsDataSet.Jobs.Rows.InsertAt( newJob, newIndex );
                     SaveQueue();
                 }
@@ -891,7 +901,7 @@ namespace QuanoDor.SoltaDor
 
 
                 // check to see if there's anything in the source and there is a file ok to copy
-                if ( !String.Empty.Equals( row.Source ) && Path.GetExtension( row.Source ).Equals( ".veg" ) && File.Exists( row.Source ) )
+                if ( !String.Empty.Equals( row.Source ) && String.Compare( Path.GetExtension( row.Source ), ".veg", true ) == 0 && File.Exists( row.Source ) )
                 {
                     File.Copy( row.Source, destPath );
                 }
@@ -1023,14 +1033,18 @@ namespace QuanoDor.SoltaDor
             // Events are disabled during handling, so the burst of notifications a single write
             // tends to produce is not handled again. The sleep gives the writer a second to
             // finish. This runs on a thread-pool thread, so Changed handlers are not on the UI
-            // thread.
-            watcher.EnableRaisingEvents = false;
+            // thread, and StopWatching may end this watcher during the sleep.
+            FileSystemWatcher changedWatcher = (FileSystemWatcher)sender;
+            changedWatcher.EnableRaisingEvents = false;
 
             Thread.Sleep( 1000 );
             Tracer.WriteLine( "OnChanged: Jobs File last written date: " + File.GetLastWriteTime(jobsFile));
 
             OnChanged( e );
-            watcher.EnableRaisingEvents = true;
+            if ( watcher == changedWatcher )
+            {
+                changedWatcher.EnableRaisingEvents = true;
+            }
         }
 
         /// <summary>
@@ -1071,14 +1085,12 @@ namespace QuanoDor.SoltaDor
             DataSet ds = new DataSet();
             try 
             {
-                // Only an IOException leaves the target set empty. Other read errors propagate to
-                // the caller.
                 ds.ReadXml( file, XmlReadMode.ReadSchema );
             }
             catch ( IOException )
             {
-                // Ignore the unreadable file
-                return;
+                // An unreadable file is passed on, so ReadQueue does not save an empty queue over it
+                throw;
             }
             DataTable dt = ds.Tables["Jobs"];
 

@@ -176,7 +176,7 @@ namespace QuanoDor.SoltaDor
    }
    // A non-project file that is already the only media item in an untitled project counts as
    // already open.
-   if(!Path.GetExtension(projectFile).Equals(".veg"))
+   if(String.Compare(Path.GetExtension(projectFile), ".veg", true) != 0)
    {
     if(currentProject.Equals(string.Empty))
     {
@@ -218,12 +218,17 @@ namespace QuanoDor.SoltaDor
      dismissed = false;
      detectPopupWindow.StartWatching();
     }
-    // With suppression on, an exception here would skip StopWatching and leave the watcher
-    // running.
-    openResult = VegasInfo.Vegas.OpenProject(projectFile);
-    if(suppressVegasDialogs)
+    // With suppression on, the watcher is stopped even if the open throws.
+    try
     {
-     detectPopupWindow.StopWatching();
+     openResult = VegasInfo.Vegas.OpenProject(projectFile);
+    }
+    finally
+    {
+     if(suppressVegasDialogs)
+     {
+      detectPopupWindow.StopWatching();
+     }
     }
    }
    
@@ -476,6 +481,10 @@ namespace QuanoDor.SoltaDor
 
   public VegasTemplate FindTemplate(Renderer renderer, string templateName)
   {
+   if(renderer==null)
+   {
+    return null;
+   }
    foreach(RenderTemplate template in renderer.Templates)
    {
     try

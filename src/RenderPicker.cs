@@ -117,7 +117,8 @@ namespace QuanoDor.SoltaDor {
 
       base.OnLoad(e);
 
-      Width = popupBox.Width;
+      if(popupBox != null)
+        Width = popupBox.Width;
       Tracer.Exiting();
     }
 
@@ -147,7 +148,7 @@ namespace QuanoDor.SoltaDor {
       object[] templates = VegasInfo.ProjectInfo.GetTemplates((Sony.Vegas.Renderer)rendererNode.Tag);
       treeView.BeginUpdate();
 
-      if(rendererNode.Nodes[0].Text == "Dummy")
+      if(rendererNode.Nodes.Count > 0 && rendererNode.Nodes[0].Text == "Dummy")
         rendererNode.Nodes.RemoveAt(0);
 
       TreeNode tn;
@@ -287,10 +288,10 @@ namespace QuanoDor.SoltaDor {
 
       base.OnActivated(e);
 
-			// Shows MaxDropDownItems rows plus a 2-pixel margin, for example 8 × 16 + 2 = 130.
-			Height = (popupBox.MaxDropDownItems * treeView.ItemHeight) + 2;
-
 			if(popupBox != null) {
+				// Shows MaxDropDownItems rows plus a 2-pixel margin, for example 8 × 16 + 2 = 130.
+				Height = (popupBox.MaxDropDownItems * treeView.ItemHeight) + 2;
+
 				ArrayList templates = ParseText((string)popupBox.Text);
         SelectNodes(templates);
 			}

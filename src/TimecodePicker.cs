@@ -430,9 +430,9 @@ namespace QuanoDor.SoltaDor
 			if (okChars.IndexOf(e.KeyChar) < 0)
 				e.Handled = true;
 			else {
-				// A '.' is refused when the selection begins with a '.' and the text already has
-				// one.
-				if (e.KeyChar == '.' && popupBox.SelectedText.IndexOf('.') == 0 && Text.IndexOf('.') >= 0) {
+				// A '.' is refused when the text already has one that the selection does not
+				// replace.
+				if (e.KeyChar == '.' && popupBox.SelectedText.IndexOf('.') < 0 && Text.IndexOf('.') >= 0) {
 					e.Handled = true;
 					return;
 				}

@@ -123,7 +123,8 @@ namespace QuanoDor.SoltaDor
 
       base.OnLoad(e);
 
-      Width = popupBox.Width;
+      if(popupBox != null)
+        Width = popupBox.Width;
       Tracer.Exiting();
     }
 
@@ -227,9 +228,9 @@ namespace QuanoDor.SoltaDor
 
       base.OnActivated(e);
 
-			Height = (popupBox.MaxDropDownItems * treeView.ItemHeight) + 2;
-
 			if(popupBox != null) {
+				Height = (popupBox.MaxDropDownItems * treeView.ItemHeight) + 2;
+
 				Transition transition = ParseText((string)popupBox.Text);
         SelectNode(transition);
 			}

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.ObjectModel;
 using System.Windows.Forms;
 using QuanoDor.Controls;
 using QuanoDor.SoltaDor;
@@ -38,6 +39,26 @@ public class PickerTests
             Script.Raise(picker, "OnDeactivate", EventArgs.Empty);
 
             Assert.Equal("NTSC DV<" + Script.Avi + ">|PAL DV<" + Script.Avi + ">", box.Text);
+
+            Collection<RenderTemplate> wav = Script.Editor.Renderers[1].Templates;
+            RenderTemplate pcm = wav[0];
+            wav.Clear();
+            box.Text = "PCM<" + Script.Wav + ">";
+            try
+            {
+                Script.Raise(picker, "OnActivated", EventArgs.Empty);
+                Script.Raise(picker, "OnActivated", EventArgs.Empty);
+                Assert.Empty(picker.PopupTree.Nodes[1].Nodes);
+            }
+            finally
+            {
+                wav.Add(pcm);
+            }
+        }
+        using (RenderPicker bare = new RenderPicker(new TextBox()))
+        {
+            bare.Show();
+            Script.Raise(bare, "OnActivated", EventArgs.Empty);
         }
     }
 
@@ -108,6 +129,11 @@ public class PickerTests
             tree.SelectedNode = tree.Nodes[0];
             Script.Raise(picker, "OnDeactivate", EventArgs.Empty);
             Assert.Equal("Fade", box.Text);
+        }
+        using (TransitionPicker bare = new TransitionPicker(new TextBox()))
+        {
+            bare.Show();
+            Script.Raise(bare, "OnActivated", EventArgs.Empty);
         }
     }
 

@@ -171,6 +171,17 @@ public class ProjectTests
         Assert.Same(audio, Info.FirstTrackWithEvents);
         Assert.Equal(Script.Wav, Info.DefaultRenderer.ToString());
         Assert.Equal("48,000 Hz, 16 Bit, Stereo, PCM", Info.DefaultTemplate.ToString());
+        Renderer wav = Info.FindRenderer(Script.Wav);
+        Script.Editor.Renderers.Remove(wav);
+        try
+        {
+            Info.RefreshDefaults();
+            Assert.Null(Info.DefaultTemplate);
+        }
+        finally
+        {
+            Script.Editor.Renderers.Insert(1, wav);
+        }
 
         video.Mute = false;
         Project.Video.FrameRate = 15;

@@ -72,6 +72,8 @@ public class QueueTests
         Assert.Equal("", queue.GetJob(1).Leader);
         Assert.Contains("<Source>p.veg</Source>", File.ReadAllText(JobsFile));
         Assert.Equal("q.veg", new JobQueue(JobsFile).GetJob(1).Source);
+        using (File.Open(JobsFile, FileMode.Open, FileAccess.Read, FileShare.None))
+            Assert.Throws<IOException>(() => queue.MigrateDataSet(new JobsDataSet(), JobsFile));
     }
 
     [Fact]
@@ -216,7 +218,9 @@ public class QueueTests
         Assert.True(File.Exists(copy));
         Assert.Equal(text.Source, queue.GetSourceFilePath(text));
 
-        queue.RemoveJob(job);
+        queue.MoveJob(job, 2);
+        Assert.Equal(copy, queue.GetSourceFilePath(queue.GetJob(1)));
+        queue.RemoveJob(queue.GetJob(1));
         Assert.False(File.Exists(copy));
         Assert.True(File.Exists(project));
     }
