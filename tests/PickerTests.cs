@@ -58,6 +58,7 @@ public class PickerTests
         using (RenderPicker bare = new RenderPicker(new TextBox()))
         {
             bare.Show();
+            Assert.True(bare.Visible);
             Script.Raise(bare, "OnActivated", EventArgs.Empty);
         }
     }
@@ -133,6 +134,7 @@ public class PickerTests
         using (TransitionPicker bare = new TransitionPicker(new TextBox()))
         {
             bare.Show();
+            Assert.True(bare.Visible);
             Script.Raise(bare, "OnActivated", EventArgs.Empty);
         }
     }
