@@ -850,7 +850,7 @@ namespace QuanoDor.SoltaDor
                 {
                     // We can't actually move rows, just copy the job to a
                     // new row and then delete the old one
-                    newJob = (JobsDataSet.JobsRow)jobsDataSet.Jobs.NewRow();
+                    newJob = jobsDataSet.Jobs.NewJobsRow();
                     newJob.ItemArray = job.ItemArray;
                     // Copied so a row error set on the job survives the move.
                     newJob.RowError = job.RowError;

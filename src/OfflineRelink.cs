@@ -204,7 +204,7 @@ namespace QuanoDor.SoltaDor
             }
 
             // Not in cached path so do full search
-            match = FileUtilities.FindFirstFileMatch( (string[])searchRoots, Path.GetFileName( file ), true );
+            match = FileUtilities.FindFirstFileMatch( searchRoots, Path.GetFileName( file ), true );
             // Only the first find per folder is cached. The ContainsKey guard matters because
             // Hashtable.Add throws on a duplicate key.
             if ( match != null && !searchCache.ContainsKey( Path.GetDirectoryName( file ) ) )

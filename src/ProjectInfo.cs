@@ -524,9 +524,9 @@ namespace QuanoDor.SoltaDor
    Renderer renderer = null;
    foreach(Renderer r in VegasInfo.Vegas.Renderers)
    {
-    if(((Renderer)r).ToString().Equals(name))
+    if(r.ToString().Equals(name))
     {
-     renderer = (Renderer)r;
+     renderer = r;
      Tracer.WriteLine("Found Renderer: " + name);
      break;
     }
@@ -536,13 +536,12 @@ namespace QuanoDor.SoltaDor
 
   public VegasSelection FindSelectionByName(string name)
   {
-   object[] selections = GetSelections(SelectionOptions.All);
-   foreach(object o in selections)
+   foreach(VegasSelection selection in GetSelections(SelectionOptions.All))
    {
-    if(((VegasSelection)o).Name.Equals(name))
+    if(selection.Name.Equals(name))
     {
      Tracer.WriteLine("Found selection: " + name);
-     return (VegasSelection)o;
+     return selection;
     }
    }
    return null;
@@ -550,13 +549,12 @@ namespace QuanoDor.SoltaDor
 
   public VegasSelection FindSelectionByToString(string name)
   {
-   object[] selections = GetSelections(SelectionOptions.All);
-   foreach(object o in selections)
+   foreach(VegasSelection selection in GetSelections(SelectionOptions.All))
    {
-    if(((VegasSelection)o).ToString().Equals(name))
+    if(selection.ToString().Equals(name))
     {
      Tracer.WriteLine("Found selection: " + name);
-     return (VegasSelection)o;
+     return selection;
     }
    }
    return null;

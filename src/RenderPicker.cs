@@ -292,7 +292,7 @@ namespace QuanoDor.SoltaDor {
 				// Shows MaxDropDownItems rows plus a 2-pixel margin, for example 8 × 16 + 2 = 130.
 				Height = (popupBox.MaxDropDownItems * treeView.ItemHeight) + 2;
 
-				ArrayList templates = ParseText((string)popupBox.Text);
+				ArrayList templates = ParseText(popupBox.Text);
         SelectNodes(templates);
 			}
 

@@ -231,7 +231,7 @@ namespace QuanoDor.SoltaDor
 			if(popupBox != null) {
 				Height = (popupBox.MaxDropDownItems * treeView.ItemHeight) + 2;
 
-				Transition transition = ParseText((string)popupBox.Text);
+				Transition transition = ParseText(popupBox.Text);
         SelectNode(transition);
 			}
 

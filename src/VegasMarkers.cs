@@ -112,7 +112,7 @@ namespace QuanoDor.SoltaDor
 			// We can't use a foreach because we're removing items while iterating over the
 			// collection.
 			for (int i=markers.Count - 1; i >= 0; i--) {
-				if (markers[i].IsValid() && ((Sony.Vegas.Marker)markers[i]).Position == new VegasTimecode(position)) {
+				if (markers[i].IsValid() && markers[i].Position == new VegasTimecode(position)) {
 					markers.RemoveAt(i);
 				}
 			}
@@ -128,7 +128,7 @@ namespace QuanoDor.SoltaDor
 			for (int i=markers.Count - 1; i >= 0; i--) {
 				// Matching is on Label for every type, so command markers created by CreateMarker,
 				// whose label is empty, are not removed by their command name.
-				if (markers[i].IsValid() && ((Sony.Vegas.Marker)markers[i]).Label == label) {
+				if (markers[i].IsValid() && markers[i].Label == label) {
 					markers.RemoveAt(i);
 				}
 			}
