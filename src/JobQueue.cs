@@ -63,12 +63,10 @@ namespace QuanoDor.SoltaDor
         {
             get
             {
-                int retVal;
                 lock (SyncRoot)
                 {
-                    retVal = jobsDataSet.Jobs.Rows.Count;
+                    return jobsDataSet.Jobs.Rows.Count;
                 }
-                return retVal;
             }
         }
 
@@ -345,12 +343,10 @@ namespace QuanoDor.SoltaDor
         /// <param name="stretchVideo">Stretch the video to replace the full frame</param>
         public void AddJobPresetToQueue( string source, bool searchFolders, string output, string replaceMode, string renderer, string selection, string leader, string trailer, string effects, bool includeMarkers, bool stretchVideo )
         {
-            // Split queue into an array by the sep charactor
-            string[] projects;
             // The job count is projects × render pairs × ranges, so 2 projects, 3 render pairs and
             // 2 ranges give 12 jobs. If every source entry is blank, no job is added, but EndEdit
             // still saves and GroupAdded is raised with a count of zero.
-            projects = GetSourceFiles( source, searchFolders );
+            string[] projects = GetSourceFiles( source, searchFolders );
             string[] ranges = GetSelections( selection );
             ArrayList expandedRenderArray = RenderPicker.ParseText( renderer );
 
@@ -796,9 +792,8 @@ namespace QuanoDor.SoltaDor
             // The copy is detached and keeps the same JobGuid. Inserting it while the original is
             // still live hits the unique constraint, which the callers handle by assigning a new
             // GUID.
-            object[] values = job.ItemArray;
             JobsDataSet.JobsRow newJob = jobsDataSet.Jobs.NewJobsRow();
-            newJob.ItemArray = values;
+            newJob.ItemArray = job.ItemArray;
 
             return newJob;
         }
@@ -941,10 +936,7 @@ namespace QuanoDor.SoltaDor
         {
             lock ( SyncRoot )
             {
-                // Determine the original and new filepaths
-                string file = row.Source;   // Original file
-                string jobGuid = row.JobGuid;
-                return GetProjectFilePath( file, jobGuid );
+                return GetProjectFilePath( row.Source, row.JobGuid );
             }
         }
 
@@ -1100,9 +1092,7 @@ namespace QuanoDor.SoltaDor
                 JobsDataSet.JobsRow row = jobsDataSet.Jobs.NewJobsRow();
                 // Old columns are mapped to new ones: ProjectFile to Source, OutputFile to Output,
                 // SelectionName to Selection.
-                string sourceFile = (string)srcRow["ProjectFile"];
-
-                row.Source = sourceFile;
+                row.Source = (string)srcRow["ProjectFile"];
                 row.Output = (string)srcRow["OutputFile"];
                 row.Renderer = (string)srcRow["Renderer"];
                 row.Template = (string)srcRow["Template"];

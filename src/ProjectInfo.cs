@@ -94,7 +94,7 @@ namespace QuanoDor.SoltaDor
     {
      object groups = VegasInfo.Vegas.Project.Groups;
     }
-    catch (Exception e)
+    catch (Exception)
     {
      return false;
     }
@@ -760,7 +760,7 @@ namespace QuanoDor.SoltaDor
       stream = media.Streams.GetItemByMediaType(MediaType.Audio, 0);
      }
     }
-    catch(Exception ex)
+    catch(Exception)
     {
      Tracer.Warn("Error reading media file");
      return null;

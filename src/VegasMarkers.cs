@@ -17,7 +17,7 @@ namespace QuanoDor.SoltaDor
 
 			if (markers != null)
 				foreach (Sony.Vegas.Marker marker in markers) {
-					String markerLabel = String.Empty;
+					String markerLabel;
 					// A command marker is matched by its command type's text rather than by its
 					// label, so the label passed for one must be a command name.
 					if (marker is Sony.Vegas.CommandMarker)
