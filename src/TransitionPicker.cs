@@ -113,7 +113,7 @@ namespace QuanoDor.SoltaDor
     }
     #endregion
 
-    #region Render
+    #region Transitions
 
     protected override void OnLoad(EventArgs e) {
       Tracer.Entering();
